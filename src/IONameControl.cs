@@ -12,7 +12,6 @@ using System.Windows.Media;
 using System.Windows.Media.TextFormatting;
 using NationalInstruments.Controls.Internal;
 using NationalInstruments.Controls.Primitives;
-using NationalInstruments.Controls.Resources;
 using NationalInstruments.Core;
 using NationalInstruments.ExecutionFramework;
 using NationalInstruments.Restricted;

@@ -764,6 +764,6 @@ namespace NationalInstruments.Controls.Internal
             return filteredItems.ToList();
         }
 
-        private bool AllowMultipleSelection => Target.MultipleSelectionMode != MultipleIONameControlResourceSelectionMode.NotAllowed;
+        private bool AllowMultipleSelection => Target.MultipleSelectionMode != MultipleSelectionModes.None;
     }
 }

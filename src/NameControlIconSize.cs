@@ -1,0 +1,10 @@
+namespace NationalInstruments.Controls
+{
+    /// <summary>
+    /// The size of the icon asked of a provider.
+    /// </summary>
+    public enum NameControlIconSize
+    {
+        Small
+    }
+}
