@@ -105,7 +105,7 @@ namespace NationalInstruments.Controls
             {
                 this.PanelFrame.Content = null;
                 // Ownership is reported only when a panel was actually shown in the frame.
-                this.PanelExecutable.NotifyPanelOwnershipChanged(this, null);
+                this.PanelExecutable.NotifyPanelOwnershipChanged(this, newOwner);
             }
 
             // Events are detached before the field is cleared, otherwise the handlers would still
