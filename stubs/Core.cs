@@ -25,7 +25,10 @@ namespace NationalInstruments.Core
     {
         public NineGridVectorSource VectorSource { get; set; }
 
-        public ImageSource ImageSource { get; set; }
+        /// <summary>
+        /// An image (a WPF ImageSource); typed as object so that the type loads where WPF does not run.
+        /// </summary>
+        public object ImageSource { get; set; }
 
         public Size ImageSize { get; set; }
 
