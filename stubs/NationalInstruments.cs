@@ -1,7 +1,6 @@
 // Stand-in for the platform's helpers (root namespace NationalInstruments); not part of the library.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 
 namespace NationalInstruments
@@ -30,8 +29,12 @@ namespace NationalInstruments
     {
         public static T AssertType<T>(object value)
         {
-            Debug.Assert(value is T, "Expected a " + typeof(T).Name);
-            return (T)value;
+            if (!(value is T typed))
+            {
+                throw new InvalidCastException("Expected a " + typeof(T).Name + ".");
+            }
+
+            return typed;
         }
     }
 
