@@ -22,7 +22,7 @@ namespace NationalInstruments.Controls.Converters
             var ctrl = (IONameControl)value;
             var overriddenButtonIcon = ctrl.ButtonIcon;
             var defaultButtonIconCollection = IONameRenderProperties.GetButtonIcon(ctrl);
-            var defaultNineGridData = defaultButtonIconCollection?.First() as NineGridData;
+            var defaultNineGridData = defaultButtonIconCollection?.FirstOrDefault() as NineGridData;
 
             // Without both an override icon and a default first entry, the result is an empty
             // collection, so no icon is rendered rather than a partial one.
@@ -32,19 +32,21 @@ namespace NationalInstruments.Controls.Converters
                 // set.
                 if (overriddenButtonIcon.VectorSource != null)
                 {
-                    // This writes into the default entry itself, so the override's paths replace
-                    // the shared default's paths, not a copy.
-                    defaultNineGridData.VectorSource!.Paths = overriddenButtonIcon.VectorSource!.Paths;
-                    list.Add(defaultNineGridData);
+                    // A copy of the default entry gets the override's paths, so the shared default
+                    // keeps its own.
+                    var iconData = (NineGridData)defaultNineGridData.Clone();
+                    iconData.VectorSource!.Paths = overriddenButtonIcon.VectorSource!.Paths;
+                    list.Add(iconData);
                 }
                 else if (overriddenButtonIcon.ImageSource != null)
                 {
-                    // Every default entry gets the image and is cloned after assignment, so each
-                    // returned item carries it.
+                    // Every default entry is cloned and the copy gets the image, so each returned
+                    // item carries it and the shared defaults keep theirs.
                     foreach (NineGridData ngc in defaultButtonIconCollection!.DataSource)
                     {
-                        ngc.ImageSource = overriddenButtonIcon.ImageSource;
-                        list.Add((NineGridData)ngc.Clone());
+                        var iconData = (NineGridData)ngc.Clone();
+                        iconData.ImageSource = overriddenButtonIcon.ImageSource;
+                        list.Add(iconData);
                     }
                 }
             }
