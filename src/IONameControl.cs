@@ -795,8 +795,16 @@ namespace NationalInstruments.Controls
                     if (!_asyncCallOutstanding)
                     {
                         _asyncCallOutstanding = true;
-                        var resources = await Provider.GetResourcesAsync(InstanceData);
-                        RefreshTextResources(resources);
+                        try
+                        {
+                            var resources = await Provider.GetResourcesAsync(InstanceData);
+                            RefreshTextResources(resources);
+                        }
+                        finally
+                        {
+                            // A failed fetch clears the flag too, so a later refresh can try again.
+                            _asyncCallOutstanding = false;
+                        }
                     }
                 }
             }
