@@ -62,6 +62,12 @@ namespace NationalInstruments.Controls
         }
         private void InitializePanelFrame(ScrollViewer oldPanelFrame, ScrollViewer newPanelFrame)
         {
+            if (oldPanelFrame != null)
+            {
+                // The old frame gives the panel up, so the new frame can take it as its content.
+                oldPanelFrame.Content = null;
+            }
+
             this.ChangePanelCore(newPanelFrame, _runtimePanel);
         }
 
@@ -104,7 +110,11 @@ namespace NationalInstruments.Controls
             if (this.PanelFrame != null && this.PanelFrame.Content != null)
             {
                 this.PanelFrame.Content = null;
-                // Ownership is reported only when a panel was actually shown in the frame.
+            }
+
+            // Ownership is reported whenever a panel was taken, whether or not the frame showed it.
+            if (this.PanelExecutable != null)
+            {
                 this.PanelExecutable.NotifyPanelOwnershipChanged(this, newOwner);
             }
 
