@@ -541,14 +541,19 @@ namespace NationalInstruments.Controls.Internal
                 popup.Width = double.NaN;
                 popup.Height = double.NaN;
 
-                Target.InputTextBox.LostFocus += (d, e) =>
-                {
-                    if (Target.ToggleButton != null) Target.ToggleButton.IsChecked = false;
-                };
+                // Removed first, so the handler is subscribed once however often suggestions show.
+                Target.InputTextBox.LostFocus -= OnInputTextBoxLostFocus;
+                Target.InputTextBox.LostFocus += OnInputTextBoxLostFocus;
 
                 var listBox = Target.ResourcesListBox;
                 using (_selectionChangeSource.SetValue(PropertyChangeSource.Native))
                 {
+                    // Suggestions always use single selection, which MoveListBoxSelection needs
+                    // when it reads SelectedItem as the suggestion. The filtered items are set
+                    // before the selection below, which replacing them would otherwise drop.
+                    listBox.SelectionMode = SelectionMode.Single;
+                    listBox.ItemsSource = resources;
+
                     if (clearSelection)
                     {
                         listBox.UnselectAll();
@@ -585,11 +590,6 @@ namespace NationalInstruments.Controls.Internal
 
                         listBox.SelectedIndex = suggestedIndex;
                     }
-
-                    // Suggestions always use single selection, which MoveListBoxSelection needs
-                    // when it reads SelectedItem as the suggestion.
-                    listBox.SelectionMode = SelectionMode.Single;
-                    listBox.ItemsSource = resources;
                 }
                 _showingSuggestions = false;
             }
@@ -600,6 +600,11 @@ namespace NationalInstruments.Controls.Internal
                 // This will lead to resources != null, but Target.InputTextBox == null.
                 HideSuggestions();
             }
+        }
+
+        private void OnInputTextBoxLostFocus(object sender, RoutedEventArgs e)
+        {
+            if (Target.ToggleButton != null) Target.ToggleButton.IsChecked = false;
         }
 
         private async Task ShowFullResourcesListAsync()
