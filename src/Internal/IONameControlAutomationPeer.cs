@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Automation;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using NationalInstruments.Controls;
@@ -62,8 +63,7 @@ namespace NationalInstruments.Controls.Internal
         {
             get
             {
-                // Always writable for automation clients, whatever the state of the control.
-                return false;
+                return Control.IsReadOnly;
             }
         }
 
@@ -84,6 +84,11 @@ namespace NationalInstruments.Controls.Internal
         /// <param name="value">The value to set.</param>
         public void SetValue(string value)
         {
+            if (IsReadOnly)
+            {
+                throw new ElementNotEnabledException();
+            }
+
             // Writes the raw text, so it goes through the same handling as text the user enters.
             Control.SelectedText = value;
         }
