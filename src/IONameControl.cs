@@ -47,29 +47,29 @@ namespace NationalInstruments.Controls
             // re-applied. This prevents duplicate handlers and keeps the old template from being
             // held in memory.
             var oldResourcesListBox = ResourcesListBox;
-            _privateBackingFieldForProperty_ResourcesListBox = GetTemplateChild("PART_ResourcesListBox") as System.Windows.Controls.ListBox;
+            _resourcesListBox = GetTemplateChild("PART_ResourcesListBox") as ListBox;
             InitializeResourcesListBox(oldResourcesListBox, ResourcesListBox);
 
-            _privateBackingFieldForProperty_ResourcesPopup = GetTemplateChild("PART_ResourcesPopup") as System.Windows.Controls.Primitives.Popup;
+            _resourcesPopup = GetTemplateChild("PART_ResourcesPopup") as Popup;
 
             var oldInputTextBox = InputTextBox;
-            _privateBackingFieldForProperty_InputTextBox = GetTemplateChild("PART_InputTextBox") as System.Windows.Controls.TextBox;
+            _inputTextBox = GetTemplateChild("PART_InputTextBox") as TextBox;
             InitializeInputTextBox(oldInputTextBox, InputTextBox);
 
             var oldToggleButton = ToggleButton;
-            _privateBackingFieldForProperty_ToggleButton = GetTemplateChild("PART_ToggleButton") as System.Windows.Controls.Primitives.ToggleButton;
+            _toggleButton = GetTemplateChild("PART_ToggleButton") as ToggleButton;
             InitializeToggleButton(oldToggleButton, ToggleButton);
 
             var oldRefreshButton = RefreshButton;
-            _privateBackingFieldForProperty_RefreshButton = GetTemplateChild("PART_RefreshButton") as System.Windows.Controls.Primitives.ButtonBase;
+            _refreshButton = GetTemplateChild("PART_RefreshButton") as ButtonBase;
             InitializeRefreshButton(oldRefreshButton, RefreshButton);
 
             var oldCreateNewButton = CreateNewButton;
-            _privateBackingFieldForProperty_CreateNewButton = GetTemplateChild("PART_CreateNewButton") as System.Windows.Controls.Primitives.ButtonBase;
+            _createNewButton = GetTemplateChild("PART_CreateNewButton") as ButtonBase;
             InitializeCreateNewButton(oldCreateNewButton, CreateNewButton);
 
             var oldBrowseButton = BrowseButton;
-            _privateBackingFieldForProperty_BrowseButton = GetTemplateChild("PART_BrowseButton") as System.Windows.Controls.Primitives.ButtonBase;
+            _browseButton = GetTemplateChild("PART_BrowseButton") as ButtonBase;
             InitializeBrowseButton(oldBrowseButton, BrowseButton);
 
             // The rendered text and guideline parts are optional, and each may be null if the
@@ -488,7 +488,7 @@ namespace NationalInstruments.Controls
                 privateBackingFieldForEvent(this, e);
         }
 
-        private ListBox _privateBackingFieldForProperty_ResourcesListBox;
+        private ListBox _resourcesListBox;
 
         /// <summary>
         /// The list box displaying the resources.
@@ -498,7 +498,7 @@ namespace NationalInstruments.Controls
         {
             get
             {
-                return _privateBackingFieldForProperty_ResourcesListBox;
+                return _resourcesListBox;
             }
         }
 
@@ -517,7 +517,7 @@ namespace NationalInstruments.Controls
             }
         }
 
-        private Popup _privateBackingFieldForProperty_ResourcesPopup;
+        private Popup _resourcesPopup;
 
         /// <summary>
         /// Gets the resources popup.
@@ -527,11 +527,11 @@ namespace NationalInstruments.Controls
         {
             get
             {
-                return _privateBackingFieldForProperty_ResourcesPopup;
+                return _resourcesPopup;
             }
         }
 
-        private TextBox _privateBackingFieldForProperty_InputTextBox;
+        private TextBox _inputTextBox;
 
         /// <summary>
         /// The text box where the selected IO Name text is entered.
@@ -541,7 +541,7 @@ namespace NationalInstruments.Controls
         {
             get
             {
-                return _privateBackingFieldForProperty_InputTextBox;
+                return _inputTextBox;
             }
         }
 
@@ -566,7 +566,7 @@ namespace NationalInstruments.Controls
             }
         }
 
-        private ToggleButton _privateBackingFieldForProperty_ToggleButton;
+        private ToggleButton _toggleButton;
 
         /// <summary>
         /// The toggle button with the dropdown arrow.
@@ -576,7 +576,7 @@ namespace NationalInstruments.Controls
         {
             get
             {
-                return _privateBackingFieldForProperty_ToggleButton;
+                return _toggleButton;
             }
         }
 
@@ -595,7 +595,7 @@ namespace NationalInstruments.Controls
             }
         }
 
-        private ButtonBase _privateBackingFieldForProperty_RefreshButton;
+        private ButtonBase _refreshButton;
 
         /// <summary>
         /// The button that refreshes the list of IO Names.
@@ -605,7 +605,7 @@ namespace NationalInstruments.Controls
         {
             get
             {
-                return _privateBackingFieldForProperty_RefreshButton;
+                return _refreshButton;
             }
         }
 
@@ -622,7 +622,7 @@ namespace NationalInstruments.Controls
             }
         }
 
-        private ButtonBase _privateBackingFieldForProperty_CreateNewButton;
+        private ButtonBase _createNewButton;
 
         /// <summary>
         /// Button to execute the "Create New..." method on the ExecutionFramework.
@@ -632,7 +632,7 @@ namespace NationalInstruments.Controls
         {
             get
             {
-                return _privateBackingFieldForProperty_CreateNewButton;
+                return _createNewButton;
             }
         }
 
@@ -649,7 +649,7 @@ namespace NationalInstruments.Controls
             }
         }
 
-        private ButtonBase _privateBackingFieldForProperty_BrowseButton;
+        private ButtonBase _browseButton;
 
         /// <summary>
         /// The button that executes the Browse... method on the ExecutionFramework.
@@ -659,7 +659,7 @@ namespace NationalInstruments.Controls
         {
             get
             {
-                return _privateBackingFieldForProperty_BrowseButton;
+                return _browseButton;
             }
         }
 

@@ -32,11 +32,11 @@ namespace NationalInstruments.Controls
         /// </summary>
         private bool _canReleaseRuntimePanel = true;
 
-        private ScrollViewer _privateBackingFieldForProperty_PanelFrame;
+        private ScrollViewer _panelFrame;
 
         private ScrollViewer PanelFrame
         {
-            get { return _privateBackingFieldForProperty_PanelFrame; }
+            get { return _panelFrame; }
         }
 
         private NationalInstruments.ExecutionFramework.IPanelExecutable _panelExecutable;
@@ -55,7 +55,7 @@ namespace NationalInstruments.Controls
         {
             base.OnApplyTemplate();
             var oldTemplateChild = this.PanelFrame;
-            _privateBackingFieldForProperty_PanelFrame = GetTemplateChild("PART_PanelFrame") as ScrollViewer;
+            _panelFrame = GetTemplateChild("PART_PanelFrame") as ScrollViewer;
             // A new template gets the panel that was already hosted, so a template change keeps
             // showing it.
             this.InitializePanelFrame(oldTemplateChild, this.PanelFrame);
