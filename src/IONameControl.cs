@@ -440,15 +440,15 @@ namespace NationalInstruments.Controls
             _renderedGuidelinePanel = GetTemplateChild("PART_RenderedGuidelinePanel") as GuidelinePanel;
         }
 
-        private event EventHandler<ValueChangedEventArgs<string>> _privateBackingFieldForEvent_SelectedResourceChanged;
+        private event EventHandler<ValueChangedEventArgs<string>> _selectedResourceChanged;
 
         /// <summary>
         /// Occurs when the selected resource changed.
         /// </summary>
         public event EventHandler<ValueChangedEventArgs<string>> SelectedResourceChanged
         {
-            add { _privateBackingFieldForEvent_SelectedResourceChanged += value; }
-            remove { _privateBackingFieldForEvent_SelectedResourceChanged -= value; }
+            add { _selectedResourceChanged += value; }
+            remove { _selectedResourceChanged -= value; }
         }
 
         /// <summary>
@@ -459,20 +459,18 @@ namespace NationalInstruments.Controls
         {
             NIValidation.NotNull(NIValidation.GuardParam(e, "e"));
 
-            var privateBackingFieldForEvent = _privateBackingFieldForEvent_SelectedResourceChanged;
-            if (privateBackingFieldForEvent != null)
-                privateBackingFieldForEvent(this, e);
+            _selectedResourceChanged?.Invoke(this, e);
         }
 
-        private event EventHandler<ValueChangingEventArgs<string>> _privateBackingFieldForEvent_SelectedResourceChanging;
+        private event EventHandler<ValueChangingEventArgs<string>> _selectedResourceChanging;
 
         /// <summary>
         /// Occurs before the selected resource changes
         /// </summary>
         public event EventHandler<ValueChangingEventArgs<string>> SelectedResourceChanging
         {
-            add { _privateBackingFieldForEvent_SelectedResourceChanging += value; }
-            remove { _privateBackingFieldForEvent_SelectedResourceChanging -= value; }
+            add { _selectedResourceChanging += value; }
+            remove { _selectedResourceChanging -= value; }
         }
 
         /// <summary>
@@ -483,9 +481,7 @@ namespace NationalInstruments.Controls
         {
             NIValidation.NotNull(NIValidation.GuardParam(e, "e"));
 
-            var privateBackingFieldForEvent = _privateBackingFieldForEvent_SelectedResourceChanging;
-            if (privateBackingFieldForEvent != null)
-                privateBackingFieldForEvent(this, e);
+            _selectedResourceChanging?.Invoke(this, e);
         }
 
         private ListBox _resourcesListBox;
