@@ -1158,10 +1158,7 @@ namespace NationalInstruments.Controls
             }
         }
 
-        private bool IsValidIcon(
-#nullable enable
-            NineGridData? icon)
-#nullable disable
+        private bool IsValidIcon(NineGridData icon)
         {
             // Both dimensions must be positive. An icon with width or height 0 counts as missing.
             return icon != null && icon.ImageSize.Width > 0 && icon.ImageSize.Height > 0;

@@ -1,4 +1,3 @@
-#nullable disable
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -35,14 +34,14 @@ namespace NationalInstruments.Controls.Converters
                     // A copy of the default entry gets the override's paths, so the shared default
                     // keeps its own.
                     var iconData = (NineGridData)defaultNineGridData.Clone();
-                    iconData.VectorSource!.Paths = overriddenButtonIcon.VectorSource!.Paths;
+                    iconData.VectorSource.Paths = overriddenButtonIcon.VectorSource.Paths;
                     list.Add(iconData);
                 }
                 else if (overriddenButtonIcon.ImageSource != null)
                 {
                     // Every default entry is cloned and the copy gets the image, so each returned
                     // item carries it and the shared defaults keep theirs.
-                    foreach (NineGridData ngc in defaultButtonIconCollection!.DataSource)
+                    foreach (NineGridData ngc in defaultButtonIconCollection.DataSource)
                     {
                         var iconData = (NineGridData)ngc.Clone();
                         iconData.ImageSource = overriddenButtonIcon.ImageSource;

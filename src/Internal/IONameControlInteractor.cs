@@ -651,7 +651,7 @@ namespace NationalInstruments.Controls.Internal
                 Target.InputTextBox.SelectAll();
 
                 // Undefined names are never allowed here, so only existing resources get selected.
-                var selectedResources = NameControlMultipleResourceHelper.ConvertSelectionStringToItems(Target.SelectedText, Target.NameResources!.ToList(), false, Target.MultipleSelectionMode);
+                var selectedResources = NameControlMultipleResourceHelper.ConvertSelectionStringToItems(Target.SelectedText, Target.NameResources.ToList(), false, Target.MultipleSelectionMode);
 
                 using (_selectionChangeSource.SetValue(PropertyChangeSource.Native))
                 {
