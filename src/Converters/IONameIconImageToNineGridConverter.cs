@@ -41,9 +41,9 @@ namespace NationalInstruments.Controls.Converters
                 {
                     // Every default entry is cloned and the copy gets the image, so each returned
                     // item carries it and the shared defaults keep theirs.
-                    foreach (NineGridData ngc in defaultButtonIconCollection.DataSource)
+                    foreach (NineGridData defaultEntry in defaultButtonIconCollection.DataSource)
                     {
-                        var iconData = (NineGridData)ngc.Clone();
+                        var iconData = (NineGridData)defaultEntry.Clone();
                         iconData.ImageSource = overriddenButtonIcon.ImageSource;
                         list.Add(iconData);
                     }

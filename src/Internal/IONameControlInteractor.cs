@@ -347,11 +347,11 @@ namespace NationalInstruments.Controls.Internal
                     var beginning = NameControlMultipleResourceHelper.CalculateBeginningOfResourceText(textBox.Text, textBox.CaretIndex, Target.MultipleSelectionMode);
                     var end = NameControlMultipleResourceHelper.CalculateEndOfResourceText(textBox.Text, textBox.CaretIndex, Target.MultipleSelectionMode);
 
-                    var leftDifVoodoo = beginning != 0 ? textBox.Text.Substring(0, beginning) : string.Empty;
-                    var rightDifVoodoo = end != -1 ? textBox.Text.Substring(end) : string.Empty;
+                    var textBeforeResource = beginning != 0 ? textBox.Text.Substring(0, beginning) : string.Empty;
+                    var textAfterResource = end != -1 ? textBox.Text.Substring(end) : string.Empty;
 
-                    textBox.Text = leftDifVoodoo + _suggestedValue + rightDifVoodoo;
-                    textBox.CaretIndex = leftDifVoodoo.Length + _suggestedValue.Length;
+                    textBox.Text = textBeforeResource + _suggestedValue + textAfterResource;
+                    textBox.CaretIndex = textBeforeResource.Length + _suggestedValue.Length;
                     Target.SelectedText = textBox.Text;
                 }
                 else
@@ -400,8 +400,7 @@ namespace NationalInstruments.Controls.Internal
         {
             // Default - stay on the same spot.
             var delta = 0;
-            var expectedKey = Key.Down;
-            if (inputKey == expectedKey)
+            if (inputKey == Key.Down)
             {
                 for (var i = currentSelectedIndex + 1; i < resources.Count; i++)
                 {
@@ -562,9 +561,9 @@ namespace NationalInstruments.Controls.Internal
                     {
                         if (!string.IsNullOrEmpty(filterText))
                         {
-                            var firstResourceString = resources.First();
-                            listBox.SelectedValue = firstResourceString;
-                            _suggestedValue = firstResourceString.Text;
+                            var firstResource = resources.First();
+                            listBox.SelectedValue = firstResource;
+                            _suggestedValue = firstResource.Text;
                         }
                         else
                         {
