@@ -38,7 +38,7 @@ namespace NationalInstruments.Controls
         {
             var sb = new StringBuilder();
 
-            var previousResourcePrefix = (string)null;
+            string previousResourcePrefix = null;
             var previousResourceNumber = _minResourceNumber;
             var previousRangeStarted = false;
 
@@ -46,18 +46,18 @@ namespace NationalInstruments.Controls
 
             // The accessor is picked from the first item only, so a list is expected to hold only
             // strings or only IONameControlResource; a null list throws on Count.
-            var getResourceString = (Func<object, string>)((item) => item as string);
+            Func<object, string> getResourceString = item => item as string;
 
             if (itemsList.Count > 0 && itemsList[0] is IONameControlResource)
             {
                 getResourceString = useResourceValues
-                    ? (Func<object, string>)((item) => ((IONameControlResource)item).Value)
-                    : (Func<object, string>)((item) => ((IONameControlResource)item).Text);
+                    ? item => ((IONameControlResource)item).Value
+                    : item => ((IONameControlResource)item).Text;
             }
 
             foreach (var item in itemsList)
             {
-                var userOnly = true;
+                var writeAsEntry = true;
 
                 var resourceText = getResourceString(item);
 
@@ -86,7 +86,7 @@ namespace NationalInstruments.Controls
                                 previousResourceNumber = resourceNumber;
                                 // A continuing item writes nothing now; only the last number of
                                 // the run is emitted when the run closes.
-                                userOnly = false;
+                                writeAsEntry = false;
                                 previousRangeStarted = true;
                             }
                             else
@@ -112,7 +112,7 @@ namespace NationalInstruments.Controls
                     }
                 }
 
-                if (userOnly)
+                if (writeAsEntry)
                 {
                     if (previousRangeStarted)
                     {
