@@ -1133,12 +1133,12 @@ namespace NationalInstruments.Controls
             get { return ToggleButton; }
         }
 
-        System.Windows.Controls.Primitives.Popup INameControlInteractorTarget.ResourcesPopup
+        Popup INameControlInteractorTarget.ResourcesPopup
         {
             get { return ResourcesPopup; }
         }
 
-        System.Windows.Controls.ListBox INameControlInteractorTarget.ResourcesListBox
+        ListBox INameControlInteractorTarget.ResourcesListBox
         {
             get { return ResourcesListBox; }
         }

@@ -39,9 +39,9 @@ namespace NationalInstruments.Controls
             get { return _panelFrame; }
         }
 
-        private NationalInstruments.ExecutionFramework.IPanelExecutable _panelExecutable;
+        private IPanelExecutable _panelExecutable;
 
-        private NationalInstruments.ExecutionFramework.IRuntimePanel _runtimePanel;
+        private IRuntimePanel _runtimePanel;
 
         internal const int CannotHostEditPanelErrorCode = 1690;
         internal const int CannotTakeOwnershipErrorCode = 1691;
@@ -74,9 +74,9 @@ namespace NationalInstruments.Controls
         #region IRuntimePanelOwner Members
 
         /// <summary>
-        /// <see cref="NationalInstruments.ExecutionFramework.IPanelExecutable"/> held by the container.
+        /// <see cref="IPanelExecutable"/> held by the container.
         /// </summary>
-        public NationalInstruments.ExecutionFramework.IPanelExecutable PanelExecutable
+        public IPanelExecutable PanelExecutable
         {
             get
             {
@@ -126,11 +126,11 @@ namespace NationalInstruments.Controls
         }
 
         /// <summary>
-        /// Changes the panel on the container with the <see cref="NationalInstruments.ExecutionFramework.IPanelExecutable"/>
+        /// Changes the panel on the container with the <see cref="IPanelExecutable"/>
         /// that has been passed in.
         /// </summary>
-        /// <param name="panelExecutable">The <see cref="NationalInstruments.ExecutionFramework.IPanelExecutable"/> to add.</param>
-        public void ChangePanel(NationalInstruments.ExecutionFramework.IPanelExecutable panelExecutable)
+        /// <param name="panelExecutable">The <see cref="IPanelExecutable"/> to add.</param>
+        public void ChangePanel(IPanelExecutable panelExecutable)
         {
             Verifier.VerifyArgumentIsNotNull(panelExecutable, nameof(panelExecutable));
 
